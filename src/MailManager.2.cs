@@ -41,7 +41,7 @@ namespace BigMassMailer
             //creates the client to connect to the smtp server and send the mail.
             SmtpClient Client = new SmtpClient();
             Client.Credentials = new NetworkCredential(Username, Password); //uses New NetworkCredential to set username and password.
-            Client.Port = 587; //using the standard SMTP submission port
+            Client.Port = STMPPort; //getting port from settings
             Client.Host = STMP; //getting value from settings
             Client.EnableSsl = true;
             // A failed send only shows the exception text and returns normally, so a caller
@@ -78,7 +78,7 @@ namespace BigMassMailer
             Mail.IsBodyHtml = true; 
             SmtpClient Client = new SmtpClient();
             Client.Credentials = new NetworkCredential(Username, Password);
-            Client.Port = 587; //Using SMTP port
+            Client.Port = STMPPort; //getting port from settings
             Client.Host = STMP; //getting STMP from settings
             Client.EnableSsl = true;
             try

@@ -46,7 +46,7 @@ namespace BigMassMailer
 			SmtpClient smtp=new SmtpClient();
 			smtp.Credentials= new System.Net.NetworkCredential(Username, Password);
 			//The smtp port
-			smtp.Port = 587;
+			smtp.Port = STMPPort;
 			//The smtp server
 			smtp.Host = STMP;
 			//Asking for the connection to be crypted by ssl
@@ -95,7 +95,7 @@ namespace BigMassMailer
 			SmtpClient smtp=new SmtpClient();
 			smtp.Credentials=new System.Net.NetworkCredential(Username, Password);
 			//The smtp port
-			smtp.Port = 587;
+			smtp.Port = STMPPort;
 			//The smtp server
 			smtp.Host = STMP;
 			//Asking for the connection to be crypted by ssl

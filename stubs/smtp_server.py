@@ -1,7 +1,7 @@
 #!/usr/bin/python3
-# Stand-in SMTP server for this machine, on Debian's python3-aiosmtpd: 127.0.0.1:587 with
-# STARTTLS (a self-signed certificate for localhost, made once and trusted for Mono at start) and a
-# login that accepts only the sender address and password of the settings file it is given.
+# Stand-in SMTP server for this machine, on Debian's python3-aiosmtpd: 127.0.0.1 on the port of the
+# settings file it is given, with STARTTLS (a self-signed certificate for localhost, made once and
+# trusted for Mono at start) and a login that accepts only that file's sender address and password.
 # Each message it receives is stored in the Maildir folder it is given.
 # Usage: /usr/bin/python3 stubs/smtp_server.py SETTINGS.stt MAILDIR
 import os, ssl, subprocess, sys, time
@@ -11,7 +11,7 @@ from aiosmtpd.smtp import AuthResult
 
 settings, maildir = sys.argv[1], sys.argv[2]
 with open(settings) as f:
-	user, password = f.readline().strip(), f.readline().strip()
+	user, password, host, port = [f.readline().strip() for line in range(4)]
 
 # One certificate is made and kept: Mono's store keeps one certificate for each subject
 folder = os.path.expanduser("~/.local/share/mailer-smtp-stub")
@@ -31,10 +31,10 @@ def authenticator(server, session, envelope, mechanism, auth_data):
 	ok = auth_data.login.decode() == user and auth_data.password.decode() == password
 	return AuthResult(success=ok, handled=False)
 
-controller = Controller(Mailbox(maildir), hostname="127.0.0.1", port=587, tls_context=ctx,
+controller = Controller(Mailbox(maildir), hostname="127.0.0.1", port=int(port), tls_context=ctx,
 	require_starttls=True, authenticator=authenticator, auth_required=True)
 controller.start()
-print("listening on 127.0.0.1:587", flush=True)
+print("listening on 127.0.0.1:" + port, flush=True)
 try:
 	while True:
 		time.sleep(3600)

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace BigMassMailer
 {
-	// Starts the SMTP stand-in in stubs/ with the shipped Test settings, storing mail in a Maildir
+	// Starts the SMTP stand-in in stubs/ for the Moved settings, on port 2587, storing mail in a Maildir
 	public class SmtpServer : IDisposable
 	{
 		public string Maildir = Path.Combine(Path.GetTempPath(), "mailer-tests-" + Guid.NewGuid());
@@ -19,8 +19,9 @@ namespace BigMassMailer
 		public SmtpServer()
 		{
 			Directory.CreateDirectory(Path.Combine(Application.StartupPath, "Mails"));
+			File.WriteAllText(Path.Combine(Application.StartupPath, "Settings", "Moved.stt"), "sender@localhost\nsecret\nlocalhost\n2587\n");
 			string Script = Path.Combine(Application.StartupPath, "..", "..", "..", "..", "stubs", "smtp_server.py");
-			ProcessStartInfo Start = new ProcessStartInfo("/usr/bin/python3", "\"" + Script + "\" \"" + Path.Combine(Application.StartupPath, "Settings", "Test.stt") + "\" \"" + Maildir + "\"");
+			ProcessStartInfo Start = new ProcessStartInfo("/usr/bin/python3", "\"" + Script + "\" \"" + Path.Combine(Application.StartupPath, "Settings", "Moved.stt") + "\" \"" + Maildir + "\"");
 			Start.UseShellExecute = false;
 			Start.RedirectStandardOutput = true;
 			Server = Process.Start(Start);
@@ -132,7 +133,7 @@ namespace BigMassMailer
 		[Fact]
 		public void SendDeliversSavedMessageToEachRecipient()
 		{
-			Assert.Empty(Send("Test", "a@localhost\r\n\r\nb@localhost", ""));
+			Assert.Empty(Send("Moved", "a@localhost\r\n\r\nb@localhost", ""));
 			List<string> Messages = Received();
 			Assert.Equal(2, Messages.Count);
 			Assert.Single(Messages, M => M.Contains("To: a@localhost"));
@@ -151,7 +152,7 @@ namespace BigMassMailer
 		{
 			string Attachment = Path.Combine(Smtp.Maildir, "notes.txt");
 			File.WriteAllText(Attachment, "attached notes");
-			Assert.Empty(Send("Test", "a@localhost\r\nb@localhost", Attachment));
+			Assert.Empty(Send("Moved", "a@localhost\r\nb@localhost", Attachment));
 			List<string> Messages = Received();
 			Assert.Equal(2, Messages.Count);
 			foreach (string M in Messages)
@@ -165,14 +166,14 @@ namespace BigMassMailer
 		[Fact]
 		public void MalformedRecipientStopsTheWholeSend()
 		{
-			Assert.Equal(new[] { "Error" }, Send("Test", "a@localhost\r\nnot an address\r\nb@localhost", ""));
+			Assert.Equal(new[] { "Error" }, Send("Moved", "a@localhost\r\nnot an address\r\nb@localhost", ""));
 			Assert.Empty(Received());
 		}
 
 		[Fact]
 		public void WrongPasswordShowsSendError()
 		{
-			File.WriteAllText(Path.Combine(Application.StartupPath, "Settings", "Wrong.stt"), "sender@localhost\nwrong\nlocalhost\n587\n");
+			File.WriteAllText(Path.Combine(Application.StartupPath, "Settings", "Wrong.stt"), "sender@localhost\nwrong\nlocalhost\n2587\n");
 			Assert.Equal(new[] { "Error" }, Send("Wrong", "a@localhost", ""));
 			Assert.Empty(Received());
 		}
