@@ -89,6 +89,7 @@ namespace BigMassMailer
             {
                 MessageBox.Show(e.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
+            Mail.Dispose(); //releases the attached file
         }
         /// <summary>
         /// SetSettings - Loads an file in the operating dir that contains the settings. (this parses the file and sets it in the right var)
@@ -101,18 +102,20 @@ namespace BigMassMailer
                 // Settings are looked up next to the executable as Settings\<name>.stt, not in the
                 // current directory.
                 string path = Application.StartupPath + "\\Settings\\" + SettingsName + ".stt";
-                TextReader Reader = new StreamReader(path);
-                // The .stt file holds one value per line: sender address, password, host, port. A
-                // short file gives null for the missing lines, and Convert.ToInt32(null) returns
-                // 0.
-                SenderAdrress = Reader.ReadLine(); //Stts file is like this , first row shows from address, second row shows password, third shows STMP and fourth shows STMP port.
-                Username = SenderAdrress; //Username same as the sender address.
-                Password = Reader.ReadLine();
-                STMP = Reader.ReadLine();
-                // A non-numeric port throws into the catch, but the fields read before it keep
-                // their new values.
-                STMPPort = Convert.ToInt32(Reader.ReadLine());
-                Reader.Close();
+                using (TextReader Reader = new StreamReader(path))
+                {
+                    // The .stt file holds one value per line: sender address, password, host, port. A
+                    // short file gives null for the missing lines, and Convert.ToInt32(null) returns
+                    // 0.
+                    SenderAdrress = Reader.ReadLine(); //Stts file is like this , first row shows from address, second row shows password, third shows STMP and fourth shows STMP port.
+                    Username = SenderAdrress; //Username same as the sender address.
+                    Password = Reader.ReadLine();
+                    STMP = Reader.ReadLine();
+                    // A non-numeric port throws into the catch, but the fields read before it keep
+                    // their new values.
+                    STMPPort = Convert.ToInt32(Reader.ReadLine());
+                    Reader.Close();
+                }
             }
             catch (Exception)
             {
@@ -128,32 +131,34 @@ namespace BigMassMailer
             try
             {
                 string path = Application.StartupPath + "\\Mails\\" + MessageName + ".xml";
-                XmlTextReader Reader = new XmlTextReader(path);
-                // Stops the reader from resolving any external resource the file refers to.
-                Reader.XmlResolver = null;
-                // Count alternates between 0 and 1, so the first text node becomes Title and the
-                // second becomes Message. This matches the Subject-then-Body order
-                // SaveXMLPlainMessage writes. Indentation is reported as whitespace, not Text, so
-                // it is not counted. A third text node would overwrite Title.
-                int Count = 0;
-                while (Reader.Read())
-                {//parses the text it consists of Titles and message (xml format)
-                    XmlNodeType Type = Reader.NodeType;
-                    if (Type == XmlNodeType.Text)
-                    {
-                        if (Count == 0)
+                using (XmlTextReader Reader = new XmlTextReader(path))
+                {
+                    // Stops the reader from resolving any external resource the file refers to.
+                    Reader.XmlResolver = null;
+                    // Count alternates between 0 and 1, so the first text node becomes Title and the
+                    // second becomes Message. This matches the Subject-then-Body order
+                    // SaveXMLPlainMessage writes. Indentation is reported as whitespace, not Text, so
+                    // it is not counted. A third text node would overwrite Title.
+                    int Count = 0;
+                    while (Reader.Read())
+                    {//parses the text it consists of Titles and message (xml format)
+                        XmlNodeType Type = Reader.NodeType;
+                        if (Type == XmlNodeType.Text)
                         {
-                            Title = Reader.Value;
-                            Count++;
-                        } else if(Count == 1){ 
-                            Message = Reader.Value;
-                            Count--;
-                        }
+                            if (Count == 0)
+                            {
+                                Title = Reader.Value;
+                                Count++;
+                            } else if(Count == 1){ 
+                                Message = Reader.Value;
+                                Count--;
+                            }
                         
+                        }
                     }
+                    // Releases the file handle so the same message file can be opened again.
+                    Reader.Close(); //close it, the garbage collector thing in .net might do this but i wont take chances
                 }
-                // Releases the file handle so the same message file can be opened again.
-                Reader.Close(); //close it, the garbage collector thing in .net might do this but i wont take chances
             }
             catch (Exception)
             {

@@ -110,6 +110,8 @@ namespace BigMassMailer
 			{
 				System.Windows.Forms.MessageBox.Show(e.ToString(),"Error",MessageBoxButtons.OK, MessageBoxIcon.Stop);
 			}
+			//release the attached file
+			MyMessage.Dispose();
 		}
 		public void SetSettings(string SettingsName)
 		{
@@ -121,13 +123,15 @@ namespace BigMassMailer
 				// The file holds four lines in order: sender address, password, server host and
 				// port. A missing file or a non-numeric port lands in the catch, and fields read
 				// before the failure stay set.
-				TextReader tr= new StreamReader(FilePath); 
-				SenderAdrress=tr.ReadLine();
-				Username = SenderAdrress;
-				Password=tr.ReadLine();
-				STMP=tr.ReadLine();
-				STMPPort= Convert.ToInt32(tr.ReadLine());
-				tr.Close();
+				using(TextReader tr= new StreamReader(FilePath))
+				{
+					SenderAdrress=tr.ReadLine();
+					Username = SenderAdrress;
+					Password=tr.ReadLine();
+					STMP=tr.ReadLine();
+					STMPPort= Convert.ToInt32(tr.ReadLine());
+					tr.Close();
+				}
 
 			}
 			//if there is an exception while reading show the message to the user
@@ -143,32 +147,34 @@ namespace BigMassMailer
 			try
 			{
 				String FilePath= Application.StartupPath+@"\Mails\"+MessageName+".xml";
-				XmlTextReader xmlr=new XmlTextReader(FilePath);
-				// With no resolver, the reader loads no external DTD or entity the file refers to.
-				xmlr.XmlResolver = null;
-				// t alternates between 0 and 1, so text nodes are taken in pairs. For Mail >
-				// Message > Subject "Hi", Body "Text", Title becomes Hi and Message becomes Text;
-				// with several Message elements, the last pair wins.
-				int t =0;
-				while (xmlr.Read()) 
-				{ 
-					switch (xmlr.NodeType) 
+				using(XmlTextReader xmlr=new XmlTextReader(FilePath))
+				{
+					// With no resolver, the reader loads no external DTD or entity the file refers to.
+					xmlr.XmlResolver = null;
+					// t alternates between 0 and 1, so text nodes are taken in pairs. For Mail >
+					// Message > Subject "Hi", Body "Text", Title becomes Hi and Message becomes Text;
+					// with several Message elements, the last pair wins.
+					int t =0;
+					while (xmlr.Read()) 
 					{ 
-						case XmlNodeType.Text: 
-							if(t==0)
-							{
-								Title=xmlr.Value;	 
-								t++;
-							}
-							else if(t==1)
-							{
-								Message=xmlr.Value;		
-								t--;
-							}
-							break; 
+						switch (xmlr.NodeType) 
+						{ 
+							case XmlNodeType.Text: 
+								if(t==0)
+								{
+									Title=xmlr.Value;	 
+									t++;
+								}
+								else if(t==1)
+								{
+									Message=xmlr.Value;		
+									t--;
+								}
+								break; 
+						} 
 					} 
-				} 
-				xmlr.Close();
+					xmlr.Close();
+				}
 			}
 			//if there is an error while reading show the message
 			catch(Exception)
