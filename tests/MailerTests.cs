@@ -19,9 +19,10 @@ namespace BigMassMailer
 		public SmtpServer()
 		{
 			Directory.CreateDirectory(Path.Combine(Application.StartupPath, "Mails"));
-			File.WriteAllText(Path.Combine(Application.StartupPath, "Settings", "Moved.stt"), "sender@localhost\nsecret\nlocalhost\n2587\n");
+			string Settings = Path.Combine(Application.StartupPath, "Settings", "Moved.stt");
+			File.WriteAllText(Settings, "sender@localhost\nsecret\nlocalhost\n2587\n");
 			string Script = Path.Combine(Application.StartupPath, "..", "..", "..", "..", "stubs", "smtp_server.py");
-			ProcessStartInfo Start = new ProcessStartInfo("/usr/bin/python3", "\"" + Script + "\" \"" + Path.Combine(Application.StartupPath, "Settings", "Moved.stt") + "\" \"" + Maildir + "\"");
+			ProcessStartInfo Start = new ProcessStartInfo("/usr/bin/python3", "\"" + Script + "\" \"" + Settings + "\" \"" + Maildir + "\"");
 			Start.UseShellExecute = false;
 			Start.RedirectStandardOutput = true;
 			Server = Process.Start(Start);
