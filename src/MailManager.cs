@@ -151,24 +151,24 @@ namespace BigMassMailer
 				{
 					// With no resolver, the reader loads no external DTD or entity the file refers to.
 					xmlr.XmlResolver = null;
-					// t alternates between 0 and 1, so text nodes are taken in pairs. For Mail >
+					// Count alternates between 0 and 1, so text nodes are taken in pairs. For Mail >
 					// Message > Subject "Hi", Body "Text", Title becomes Hi and Message becomes Text;
 					// with several Message elements, the last pair wins.
-					int t =0;
+					int Count =0;
 					while (xmlr.Read()) 
 					{ 
 						switch (xmlr.NodeType) 
 						{ 
 							case XmlNodeType.Text: 
-								if(t==0)
+								if(Count==0)
 								{
 									Title=xmlr.Value;	 
-									t++;
+									Count++;
 								}
-								else if(t==1)
+								else if(Count==1)
 								{
 									Message=xmlr.Value;		
-									t--;
+									Count--;
 								}
 								break; 
 						} 
