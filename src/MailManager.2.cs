@@ -226,20 +226,20 @@ namespace BigMassMailer
                 }
 
                 XmlNode mailInfo = xmlDoc.DocumentElement;
-                XmlElement Message = xmlDoc.CreateElement("Message");
-                XmlElement Subjects = xmlDoc.CreateElement("Subject");
-                XmlElement Bodys = xmlDoc.CreateElement("Body");
+                XmlElement messageElement = xmlDoc.CreateElement("Message");
+                XmlElement subjectElement = xmlDoc.CreateElement("Subject");
+                XmlElement bodyElement = xmlDoc.CreateElement("Body");
                 // The placeholder text is replaced below. Save escapes markup in the values, so an
                 // HTML body is stored as text, and SetMessage gets it back unescaped.
-                XmlText mailText = xmlDoc.CreateTextNode("mail");
+                XmlText subjectText = xmlDoc.CreateTextNode("mail");
                 XmlText bodyText = xmlDoc.CreateTextNode("body");
                 //ordning, XmlNode mailInfo <-- XmlElement Mail <-- XmlElement Subject && XmlElement <-- Body <--XmlText <-- Body (so it becomes like stts file, just xml)
-                mailInfo.AppendChild(Message);
-                Message.AppendChild(Subjects);
-                Message.AppendChild(Bodys);
-                Subjects.AppendChild(mailText);
-                Bodys.AppendChild(bodyText);
-                mailText.Value = Subject; //Value of title is subject.
+                mailInfo.AppendChild(messageElement);
+                messageElement.AppendChild(subjectElement);
+                messageElement.AppendChild(bodyElement);
+                subjectElement.AppendChild(subjectText);
+                bodyElement.AppendChild(bodyText);
+                subjectText.Value = Subject; //Value of title is subject.
                 bodyText.Value = Body; //Value of body is body.
                 xmlDoc.Save(Path);
                 MessageBox.Show("Message successfully saved, now you can send it", "Information", MessageBoxButtons.OK, MessageBoxIcon.Information);

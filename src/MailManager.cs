@@ -232,28 +232,28 @@ namespace BigMassMailer
 				}
 				//create the new nodes and its child nodes
 				XmlNode root=xmlDoc.DocumentElement;
-				XmlElement elem;
-				XmlElement E1;
-				XmlElement E2;
+				XmlElement messageElement;
+				XmlElement subjectElement;
+				XmlElement bodyElement;
 
-				XmlText txt;
-				XmlText txt2;
+				XmlText subjectText;
+				XmlText bodyText;
 				//create de subject tags, body
-				elem=xmlDoc.CreateElement("Message");
-				E1=xmlDoc.CreateElement("Subject");
-				E2=xmlDoc.CreateElement("Body");
+				messageElement=xmlDoc.CreateElement("Message");
+				subjectElement=xmlDoc.CreateElement("Subject");
+				bodyElement=xmlDoc.CreateElement("Body");
 				
-				txt = xmlDoc.CreateTextNode("mail");
-				txt2 = xmlDoc.CreateTextNode("body");
+				subjectText = xmlDoc.CreateTextNode("mail");
+				bodyText = xmlDoc.CreateTextNode("body");
 				//add the new nodes and its child
-				root.AppendChild(elem);
-				elem.AppendChild(E1);
-				elem.AppendChild(E2);
-				E1.AppendChild(txt);
-				E2.AppendChild(txt2);
+				root.AppendChild(messageElement);
+				messageElement.AppendChild(subjectElement);
+				messageElement.AppendChild(bodyElement);
+				subjectElement.AppendChild(subjectText);
+				bodyElement.AppendChild(bodyText);
 				//its time to save
-				txt.Value=Subject;
-				txt2.Value=Body;
+				subjectText.Value=Subject;
+				bodyText.Value=Body;
 				// The saved shape, Mail > Message > Subject, Body, is what SetMessage reads as a
 				// Title and Message pair.
 				xmlDoc.Save(Path);
