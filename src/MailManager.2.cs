@@ -142,8 +142,7 @@ namespace BigMassMailer
                     int Count = 0;
                     while (Reader.Read())
                     {//parses the text it consists of Titles and message (xml format)
-                        XmlNodeType Type = Reader.NodeType;
-                        if (Type == XmlNodeType.Text)
+                        if (Reader.NodeType == XmlNodeType.Text)
                         {
                             if (Count == 0)
                             {
@@ -177,7 +176,7 @@ namespace BigMassMailer
             {
                 // The constructor is the whole check. It throws on null, empty or malformed input,
                 // so each bad address gets its own popup.
-                MailAddress Check = new MailAddress(address);
+                new MailAddress(address);
                 return true;
             }
             catch(Exception)

@@ -190,7 +190,7 @@ namespace BigMassMailer
 			{
 				// The MailAddress constructor throws for a malformed string, which is the whole
 				// check; the instance is discarded.
-				MailAddress t= new MailAddress(address);
+				new MailAddress(address);
 				return true;
 			}
 			catch(Exception )
