@@ -84,9 +84,9 @@ namespace BigMassMailer
 			}
 			//every address is checked first, each bad one shows its own dialog
 			bool Valid = true;
-			foreach (string Reciver in Recipients)
+			foreach (string Recipient in Recipients)
 			{
-				if (!Manager.ParseAddress(Reciver))
+				if (!Manager.ParseAddress(Recipient))
 				{
 					Valid = false;
 				}
@@ -97,17 +97,17 @@ namespace BigMassMailer
 			}
 			Manager.SetSettings(SettingsBox.Text);
 			Manager.SetMessage(MessageNameBox.Text);
-			foreach (string Reciver in Recipients)
+			foreach (string Recipient in Recipients)
 			{
-				StatusLabel.Text = "Sending to " + Reciver;
+				StatusLabel.Text = "Sending to " + Recipient;
 				StatusLabel.Refresh();
 				if (AttachmentBox.Text == "")
 				{
-					Manager.SendPlainMessage(Reciver);
+					Manager.SendPlainMessage(Recipient);
 				}
 				else
 				{
-					Manager.sendWithAttach(Reciver, AttachmentBox.Text);
+					Manager.sendWithAttach(Recipient, AttachmentBox.Text);
 				}
 			}
 			StatusLabel.Text = "Done: " + Recipients.Count + " recipients";
